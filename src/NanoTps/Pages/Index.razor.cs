@@ -359,11 +359,11 @@ namespace NanoTps.Pages {
                 "#209CE9",
                 "#CC6677"
             },
-            Markers = new() { Shape = ShapeEnum.circle, Size = 2, FillOpacity = 0.8 },
-            Stroke = new() { Curve = Curve.smooth },
-            Legend = new() { Position = LegendPosition.bottom, HorizontalAlign = Align.center, Floating = true, OffsetX = -5, OffsetY = -25 },
+            Markers = new() { Shape = ShapeEnum.Circle, Size = 2, FillOpacity = 0.8 },
+            Stroke = new() { Curve = Curve.Smooth },
+            Legend = new() { Position = LegendPosition.Bottom, HorizontalAlign = Align.Center, Floating = true, OffsetX = -5, OffsetY = -25 },
             Xaxis = new() {
-                Type = XAxisType.datetime
+                Type = XAxisType.Datetime
             }
         };
     }

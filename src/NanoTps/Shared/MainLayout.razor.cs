@@ -11,7 +11,7 @@ public class MainLayout : LayoutComponentBase
     {
         _theme = new MudTheme
         {
-            Palette = new PaletteLight()
+            PaletteLight = new PaletteLight()
             {
                 Primary = "#209CE9",
                 Surface = "#20204C",
@@ -23,8 +23,8 @@ public class MainLayout : LayoutComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        // The theme, dialog and snackbar providers sit outside MudLayout so every page under Body
-        // shares them.
+        // The theme, dialog, snackbar and popover providers sit outside MudLayout so every page under
+        // Body shares them.
         builder.OpenComponent<MudThemeProvider>(0);
         builder.AddAttribute(1, "Theme", _theme);
         builder.CloseComponent();
@@ -50,6 +50,8 @@ public class MainLayout : LayoutComponentBase
             }));
             layout.CloseComponent();
         }));
+        builder.CloseComponent();
+        builder.OpenComponent<MudPopoverProvider>(13);
         builder.CloseComponent();
     }
 }

@@ -17,7 +17,7 @@ public class TpsService : ITpsService
     {
         try
         {
-            var url = beta ? "https://stats.example/api/data/beta" : "https://stats.example/api/data/prod";
+            var url = beta ? "api/data/beta" : "api/data/prod";
             var response = await _httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             var content = await response.Content.ReadAsStringAsync();
