@@ -33,8 +33,8 @@ public static class Feed
     };
 
     /// <summary>
-    /// Twenty send entries ten days apart (tps 50 today's side to 69 the oldest), eight change entries
-    /// (tps 20 to 27) and eight receive entries (tps 30 to 37), the newest first.
+    /// Twenty send entries ten days apart from 1 to 191 days ago (tps 50 for the newest up to 69), eight
+    /// change entries from 2 days ago (tps 20 up to 27) and eight receive entries from 3 days ago (tps 30 up to 37).
     /// </summary>
     public static string Dashboard() => new JObject
     {
