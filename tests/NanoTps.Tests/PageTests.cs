@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net;
 using AngleSharp.Dom;
 using ApexCharts;
 using Bunit;
@@ -7,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using NanoTps.Models;
 using NanoTps.Pages;
 using NanoTps.Shared;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using IndexPage = NanoTps.Pages.Index;
 
@@ -72,6 +74,22 @@ public class PageTests : DashboardContext
         Assert.False(Selected(Button(cut, "1M")));
         var expected = Enumerable.Range(0, 9).Select(i => 1001 + 10 * i).ToArray();
         Assert.Equal(new[] { expected, expected }, Charted(cut));
+    }
+
+    [Theory]
+    [InlineData(typeof(IndexPage))]
+    [InlineData(typeof(Beta))]
+    public void TypeWithNoEntries_HidesTheHeaderAndKeepsTheRestOfThePage(Type page)
+    {
+        var body = new JObject { ["change"] = new JArray(Feed.Entry("change", 1, 40)), ["send"] = new JArray(), ["receive"] = new JArray() };
+        Services.AddScoped(_ => Feed.Client(new FeedHandler(HttpStatusCode.OK, body.ToString())));
+
+        var cut = Render(builder => { builder.OpenComponent(0, page); builder.CloseComponent(); });
+
+        Assert.Empty(cut.FindAll(".mud-typography-h6"));
+        Assert.Single(cut.FindComponents<ApexChart<TpsEntry>>());
+        Button(cut, "Change").Click();
+        Assert.Equal(new[] { Day(1) }, cut.FindAll("tbody tr td:first-child").Select(x => x.TextContent));
     }
 
     [Fact]

@@ -52,7 +52,7 @@ namespace NanoTps.Pages
                 container.AddAttribute(4, "Class", "mx-md-4 py-5 my-5 px-md-3 app-center-portlet");
                 container.AddAttribute(5, "ChildContent", (RenderFragment)(grid =>
                 {
-                    if (_tpsEntries.Any())
+                    if (_tpsEntries.Any(x => x.block_type == _blockType))
                     {
                         grid.OpenComponent<MudItem>(6);
                         grid.AddAttribute(7, "xs", 12);
@@ -69,9 +69,8 @@ namespace NanoTps.Pages
                                 // this needs a non-empty _blockType or Substring throws.
                                 text.AddContent(15, _blockType.Substring(0, 1).ToUpper() + _blockType.Substring(1, _blockType.Length - 1));
                                 text.AddContent(16, " average beta TPS (Last 10): ");
-                                // Average throws on an empty sequence, and the Any check above
-                                // only covers the whole list, so this relies on at least one entry
-                                // of the selected block type existing.
+                                // Average throws on an empty sequence, so the Any check above
+                                // skips the header while no entry of the selected block type exists.
                                 text.AddContent(17, decimal.Round(_tpsEntries
                                     .Where(x => x.block_type == _blockType)
                                     .OrderByDescending(x => x.parsed_date)

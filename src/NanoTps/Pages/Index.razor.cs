@@ -47,9 +47,9 @@ namespace NanoTps.Pages {
                 container.OpenComponent<Mud.MudGrid>(3);
                 container.AddAttribute(4, "Class", "mx-md-4 py-5 my-5 px-md-3 app-center-portlet");
                 container.AddAttribute(5, "ChildContent", (RenderFragment)(grid => {
-                    // The header reads _tpsEntries, so it is skipped until the entries have
-                    // loaded.
-                    if (_tpsEntries.Any()) {
+                    // The header averages the entries of the selected type, so it is skipped
+                    // while none of that type have loaded.
+                    if (_tpsEntries.Any(x => x.block_type == _blockType)) {
                         grid.OpenComponent<Mud.MudItem>(6);
                         grid.AddAttribute(7, "xs", 12);
                         grid.AddAttribute(8, "Class", "d-flex justify-center");
