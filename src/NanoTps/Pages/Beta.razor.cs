@@ -298,17 +298,17 @@ namespace NanoTps.Pages
         }
 
         /// <summary>
-        /// The argument is a negative day offset like _daysToShow, not a month count.
+        /// The argument is a negative day offset, stored as-is in _daysToShow.
         /// </summary>
-        private async Task ToggleTimeRange(int monthsToShow)
+        private async Task ToggleTimeRange(int daysToShow)
         {
             // Clicking the already selected range skips the chart refresh.
-            if (monthsToShow == _daysToShow)
+            if (daysToShow == _daysToShow)
             {
                 return;
             }
 
-            _daysToShow = monthsToShow;
+            _daysToShow = daysToShow;
             await _chart.UpdateSeriesAsync(true);
         }
 

@@ -316,13 +316,13 @@ namespace NanoTps.Pages {
         /// </summary>
         private static string FormatDate(DateTime date) => $"{date.ToString("dd-MMM-yyyy")}";
 
-        private async Task ToggleTimeRange(int monthsToShow) {
+        private async Task ToggleTimeRange(int daysToShow) {
             // A click on the range that is already active returns early, so the chart is not
-            // updated for no change. The argument is a day offset, not a count of months: it is
-            // stored as-is into _daysToShow.
-            if (monthsToShow == _daysToShow) return;
+            // updated for no change. The argument is a negative day offset, stored as-is in
+            // _daysToShow.
+            if (daysToShow == _daysToShow) return;
 
-            _daysToShow = monthsToShow;
+            _daysToShow = daysToShow;
             // The series Items are built from _daysToShow during rendering, so the chart is asked
             // to redraw its series after the field changes.
             await _chart.UpdateSeriesAsync(true);
