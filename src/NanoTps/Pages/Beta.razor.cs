@@ -35,7 +35,7 @@ namespace NanoTps.Pages
         /// Must hold one of the three type constants, since the filters compare it with block_type
         /// by exact string match.
         /// </summary>
-        private string _blockType = "send";
+        private string _blockType = SendType;
 
         /// <summary>
         /// Blazor diffs the tree by these sequence numbers, so each one must stay a fixed literal
