@@ -67,7 +67,7 @@ namespace NanoTps.Pages
                             {
                                 // Capitalises only the first letter, so "send" shows as "Send";
                                 // this needs a non-empty _blockType or Substring throws.
-                                text.AddContent(15, _blockType.Substring(0, 1).ToUpper() + _blockType.Substring(1, _blockType.Length - 1));
+                                text.AddContent(15, _blockType.Substring(0, 1).ToUpper() + _blockType.Substring(1));
                                 text.AddContent(16, " average beta TPS (Last 10): ");
                                 // Average throws on an empty sequence, so the Any check above
                                 // skips the header while no entry of the selected block type exists.
@@ -204,7 +204,6 @@ namespace NanoTps.Pages
             {
                 var latestEntries = _tpsEntries
                     .Where(x => x.block_type == _blockType)
-                    .ToList()
                     .OrderByDescending(x => x.parsed_date)
                     .Take(5);
 
@@ -326,7 +325,7 @@ namespace NanoTps.Pages
 
         private static ApexChartOptions<TpsEntry> GetOptions()
         {
-            var options = new ApexChartOptions<TpsEntry>
+            return new ApexChartOptions<TpsEntry>
             {
                 Chart = new Chart
                 {
@@ -375,8 +374,6 @@ namespace NanoTps.Pages
                 },
                 Xaxis = new XAxis { Type = XAxisType.Datetime }
             };
-
-            return options;
         }
     }
 }

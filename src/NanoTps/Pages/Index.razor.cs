@@ -249,7 +249,6 @@ namespace NanoTps.Pages {
                                 // table.
                                 var latest = _tpsEntries
                                     .Where(x => x.block_type == _blockType)
-                                    .ToList()
                                     .OrderByDescending(x => x.parsed_date)
                                     .Take(5);
 
@@ -314,7 +313,7 @@ namespace NanoTps.Pages {
         /// Dates are formatted as dd-MMM-yyyy, for example 05-Mar-2023. The month name comes from
         /// the current culture.
         /// </summary>
-        private static string FormatDate(DateTime date) => $"{date.ToString("dd-MMM-yyyy")}";
+        private static string FormatDate(DateTime date) => date.ToString("dd-MMM-yyyy");
 
         private async Task ToggleTimeRange(int daysToShow) {
             // A click on the range that is already active returns early, so the chart is not
